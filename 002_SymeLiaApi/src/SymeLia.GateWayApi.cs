@@ -231,6 +231,7 @@ namespace SymeLia.Api
 					sMsg		= cookies["Permit"].Value == "NotAuthenticated"
 									? "Login information to Gateway is incorrect."
 									: sMsg;
+					return false;
 				}
 
 				}
