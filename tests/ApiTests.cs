@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net;
 using System.Threading;
 using SymeLia.Api;
@@ -46,6 +47,9 @@ public class ApiTests
 	{
 		_oApi.SendMessage( "bob", "pw", "111,222", "Hello", ref _sMsg );
 		Assert.Equal( 9, _oApi.GetBalance( "bob", "pw", ref _sMsg ) );
+		CultureInfo.CurrentCulture	= new CultureInfo( "de-DE" );
+		_oApi.SendMessage( "bob", "pw", "111", "Hello", ref _sMsg );
+		Assert.Equal( 8.5, _oApi.GetBalance( "bob", "pw", ref _sMsg ) );
 	}
 
 	[Fact]
@@ -66,6 +70,7 @@ public class ApiTests
 	[Fact]
 	public void GetMessageChargeReadsTheCharge()
 	{
+		CultureInfo.CurrentCulture	= new CultureInfo( "de-DE" );
 		Assert.Equal( 0.5, _oApi.GetMessageCharge( "ann", "pw", SendOne(), ref _sMsg ) );
 	}
 

@@ -134,7 +134,7 @@ namespace SymeLia.Api
 				{
 					try
 					{
-						dblRet = Convert.ToDouble( (string) oMsgCharge );
+						dblRet = Convert.ToDouble( (string) oMsgCharge, System.Globalization.CultureInfo.InvariantCulture );
 					}
 					catch
 					{
@@ -202,7 +202,7 @@ namespace SymeLia.Api
 				{
 					try
 					{
-						oResult	= (double) Double.Parse( cookies["Balance"].Value );
+						oResult	= (double) Double.Parse( cookies["Balance"].Value, System.Globalization.CultureInfo.InvariantCulture );
 					}
 					catch
 					{
