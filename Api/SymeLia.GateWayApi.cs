@@ -62,8 +62,7 @@ namespace SymeLia.Api
 				Uri.EscapeDataString( sTo ), Uri.EscapeDataString( sText ), Uri.EscapeDataString( sDeliveryDate ),
 				Uri.EscapeDataString( sDeliveryTime ) );
 			Object	oMsgID;
-			bool	bRet = SendRequest( sNewWebRequest, ref sMsg, out oMsgID, true );
-			return bRet;
+			return SendRequest( sNewWebRequest, ref sMsg, out oMsgID, true );
 		}
 
 		public double GetBalance( string sAccount, string sAccountPassword, ref string sMsg )
@@ -109,9 +108,7 @@ namespace SymeLia.Api
 				{
 					if( oMsgStatus != null )
 					{
-						string sMsgStatus = (string) oMsgStatus;
-						sMsgStatus = sMsgStatus.Replace( '+', ' ' );
-						return sMsgStatus;
+						return ((string) oMsgStatus).Replace( '+', ' ' );
 					}
 				}
 				else
@@ -134,7 +131,7 @@ namespace SymeLia.Api
 				{
 					try
 					{
-						dblRet = Convert.ToDouble( (string) oMsgCharge, System.Globalization.CultureInfo.InvariantCulture );
+						dblRet = Convert.ToDouble( oMsgCharge, System.Globalization.CultureInfo.InvariantCulture );
 					}
 					catch
 					{
@@ -202,7 +199,7 @@ namespace SymeLia.Api
 				{
 					try
 					{
-						oResult	= (double) Double.Parse( cookies["Balance"].Value, System.Globalization.CultureInfo.InvariantCulture );
+						oResult	= Double.Parse( cookies["Balance"].Value, System.Globalization.CultureInfo.InvariantCulture );
 					}
 					catch
 					{
