@@ -13,9 +13,9 @@ namespace SymeLia.Api
 		private	const		string	sRealtimeWebRequest	= "http://www.symelia.example/api/apiCol.php?action=sendmsg&username={0}&password={1}&to={2}&text={3}";
 		private const		string	sScheduleWebRequest	= "http://www.symelia.example/api/apiCol.php?action=schedule&username={0}&password={1}&to={2}&text={3}&date={4}&time={5}";
 		private const		string	sMsgIDWebRequest	= "http://www.symelia.example/api/apiCol.php?action=getmsgid&username={0}&password={1}&index={2}";
-		private const		string	sStatusMsg			= "http://www.symelia.example/api/apiCol.php?action=getmsgstatus&username={0}&password={1}&msgid={2}";
-		private const		string	sMsgCharge			= "http://www.symelia.example/api/apiCol.php?action=getmsgcharge&username={0}&password={1}&msgid={2}";
-		private const       string	sGetBalance			= "http://www.symelia.example/api/apiCol.php?action=getbalance&username={0}&password={1}";
+		private const		string	sMsgStatusWebRequest	= "http://www.symelia.example/api/apiCol.php?action=getmsgstatus&username={0}&password={1}&msgid={2}";
+		private const		string	sMsgChargeWebRequest	= "http://www.symelia.example/api/apiCol.php?action=getmsgcharge&username={0}&password={1}&msgid={2}";
+		private const       string	sBalanceWebRequest	= "http://www.symelia.example/api/apiCol.php?action=getbalance&username={0}&password={1}";
 		private const		string	sMsgSent			= "MSGSENT";
 		private				string	_sWebPage			= "";  
 		/*******************************************************/
@@ -71,7 +71,7 @@ namespace SymeLia.Api
 			{
 				throw new ArgumentNullException("Either account name or account password is null.");
 			}
-			string sNewWebRequest	= String.Format( sGetBalance, Uri.EscapeDataString( sAccount.Trim() ),
+			string sNewWebRequest	= String.Format( sBalanceWebRequest, Uri.EscapeDataString( sAccount.Trim() ),
 				Uri.EscapeDataString( sAccountPassword.Trim() ) );
 			Object oBalance;
 			SendRequest( sNewWebRequest, ref sMsg, out oBalance, false );			
@@ -101,7 +101,7 @@ namespace SymeLia.Api
 		{
 			if( sAccount != null && sAccountPassword != null && sMsgID != null && sMsgID.Trim().Length > 0 )
 			{
-				string sNewWebRequest	= String.Format( sStatusMsg, Uri.EscapeDataString( sAccount ),
+				string sNewWebRequest	= String.Format( sMsgStatusWebRequest, Uri.EscapeDataString( sAccount ),
 					Uri.EscapeDataString( sAccountPassword ), Uri.EscapeDataString( sMsgID ) );
 				Object oMsgStatus;
 				if( SendRequest( sNewWebRequest, ref sMsg, out oMsgStatus, false ) )
@@ -124,7 +124,7 @@ namespace SymeLia.Api
 			double dblRet = -1;
 			if( sAccount != null && sAccountPassword != null && sMsgID != null && sMsgID.Trim().Length > 0 )
 			{
-				string sNewWebRequest	= String.Format( sMsgCharge, Uri.EscapeDataString( sAccount ),
+				string sNewWebRequest	= String.Format( sMsgChargeWebRequest, Uri.EscapeDataString( sAccount ),
 					Uri.EscapeDataString( sAccountPassword ), Uri.EscapeDataString( sMsgID ) );
 				Object oMsgCharge;
 				if( SendRequest( sNewWebRequest, ref sMsg, out oMsgCharge, false ) )
